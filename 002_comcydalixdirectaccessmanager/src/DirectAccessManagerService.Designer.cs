@@ -1,0 +1,26 @@
+using System.ServiceProcess;
+using System.Security.Principal;
+using System.IO.Pipes;
+using System.Net.NetworkInformation;
+
+namespace com.cydalix.directaccessmanager
+{
+    partial class DirectAccessManagerService : ServiceBase
+    {
+        private System.ComponentModel.IContainer components = null;
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && (components != null))
+            {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
+        private void InitializeComponent()
+        {
+            this.ServiceName = "AuthControlDirectAccess";
+        }
+    }
+}
