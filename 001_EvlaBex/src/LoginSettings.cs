@@ -70,11 +70,7 @@ namespace EvlaBex
         private const string XML_CONFIG_IGNORE_DOMAIN_PREFIX = IGNORE_DOMAIN_PREFIX;
         private const string XML_CONFIG_IGNORE_DOMAIN_SUFFIX = IGNORE_DOMAIN_SUFFIX;
         private const string XML_CONFIG_ALLOW_UNKNOWN_USERS_ONLINE = ALLOW_UNKNOWN_USERS_ONLINE;
-        /// <summary>
-        /// This holds the online element name, so the offline flag is written to the XML under the
-        /// same element as the online flag.
-        /// </summary>
-        private const string XML_CONFIG_ALLOW_UNKNOWN_USERS_OFFLINE = "AllowUnknownUsersOnline";
+        private const string XML_CONFIG_ALLOW_UNKNOWN_USERS_OFFLINE = ALLOW_UNKNOWN_USERS_OFFLINE;
         private const string XML_CONFIG_REQUIRE_FOR_LOCK_SCREEN = REQUIRE_FOR_LOCK_SCREEN;
 
         private const string XML_CONFIG_CODE_PAGE = CODE_PAGE;
@@ -118,16 +114,14 @@ namespace EvlaBex
                         {
                             cp.DeleteSubKeyTree(CRED_PROV_KEY, throwOnMissingSubKey: false);
                             cp.Flush();
-                            // Flush pushes the subtree deletion through before the parent's values
-                            // are counted. Only a parent with no values left is removed.
-                            flag = cp.ValueCount == 0;
+                            // Flush pushes the subtree deletion through before the parent is
+                            // counted. Only a parent with no values and no subkeys left is removed.
+                            flag = cp.ValueCount == 0 && cp.SubKeyCount == 0;
                         }
                     }
 
                     if (flag)
                     {
-                        // DeleteSubKey throws if the parent still has other subkeys, because it is
-                        // not a tree delete.
                         s.DeleteSubKey(SWIVEL_KEY, throwOnMissingSubKey: false);
                     }
                 }
@@ -425,9 +419,7 @@ namespace EvlaBex
                 IgnoreDomainPrefix = GetElementBool(root, ns, XML_CONFIG_IGNORE_DOMAIN_PREFIX, true);
                 IgnoreDomainSuffix = GetElementBool(root, ns, XML_CONFIG_IGNORE_DOMAIN_SUFFIX, true);
                 AllowUnknownUsersOnline = GetElementBool(root, ns, XML_CONFIG_ALLOW_UNKNOWN_USERS_ONLINE, false);
-                // Reads the online element, so the imported offline flag always equals the
-                // imported online flag.
-                AllowUnknownUsersOffline = GetElementBool(root, ns, XML_CONFIG_ALLOW_UNKNOWN_USERS_ONLINE, false);
+                AllowUnknownUsersOffline = GetElementBool(root, ns, XML_CONFIG_ALLOW_UNKNOWN_USERS_OFFLINE, false);
                 RequireForLockScreen = GetElementBool(root, ns, XML_CONFIG_REQUIRE_FOR_LOCK_SCREEN, false);
 
                 CodePage = GetElementInt(root, ns, XML_CONFIG_CODE_PAGE, 0);

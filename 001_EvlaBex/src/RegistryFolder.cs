@@ -16,15 +16,12 @@ namespace EvlaBex
 
         static public RegistryFolder FolderFromClasses(string name, bool writeable = true, bool create = true)
         {
-            // The create flag is accepted but not forwarded, so it falls back to the private
-            // constructor's default of true.
-            return new RegistryFolder(Registry.ClassesRoot, name, writeable);
+            return new RegistryFolder(Registry.ClassesRoot, name, writeable, create);
         }
 
         static public RegistryFolder FolderFromUser(string name, bool writeable = true, bool create = true)
         {
-            // As with FolderFromClasses, create is not forwarded and the default of true applies.
-            return new RegistryFolder(Registry.CurrentUser, name, writeable);
+            return new RegistryFolder(Registry.CurrentUser, name, writeable, create);
         }
 
         static public RegistryFolder FolderFromConfig(string name, bool writeable = true, bool create = true)
