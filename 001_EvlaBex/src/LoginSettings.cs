@@ -39,6 +39,10 @@ namespace EvlaBex
         private const string REMOTE_ONLY = "RemoteOnly";
         private const string PASSWORD_CACHING = "PasswordCaching";
         private const string DIRECT_ACCESS = "DirectAccess";
+        private const string DIRECT_ACCESS_INTERVAL = "DirectAccessInterval";
+        private const string DIRECT_ACCESS_DOMAIN_NAME = "DirectAccessDomainName";
+        private const string DIRECT_ACCESS_INTERNET_URL = "DirectAccessInternetUrl";
+        private const string DIRECT_ACCESS_NETWORK_LOCATION_SERVER = "DirectAccessNetworkLocationServer";
         private const string ONETOUCHTIMEOUT = "OneTouchTimeout";
         private const string TRUSTED_USERS = "TrustedUsers";
         /// <summary>
@@ -266,6 +270,33 @@ namespace EvlaBex
         {
             get { return GetBool(DIRECT_ACCESS, false); }
             set { SetBool(DIRECT_ACCESS, value); }
+        }
+
+        /// <summary>
+        /// Minutes since a user's last logon after which Direct Access asks for it again.
+        /// </summary>
+        public int DirectAccessInterval
+        {
+            get { return GetInt(DIRECT_ACCESS_INTERVAL, 0); }
+            set { SetInt(DIRECT_ACCESS_INTERVAL, value); }
+        }
+
+        public string DirectAccessDomainName
+        {
+            get { return GetString(DIRECT_ACCESS_DOMAIN_NAME); }
+            set { SetString(DIRECT_ACCESS_DOMAIN_NAME, value); }
+        }
+
+        public string DirectAccessInternetUrl
+        {
+            get { return GetString(DIRECT_ACCESS_INTERNET_URL); }
+            set { SetString(DIRECT_ACCESS_INTERNET_URL, value); }
+        }
+
+        public string DirectAccessNetworkLocationServer
+        {
+            get { return GetString(DIRECT_ACCESS_NETWORK_LOCATION_SERVER); }
+            set { SetString(DIRECT_ACCESS_NETWORK_LOCATION_SERVER, value); }
         }
 
         public string DirectAccessCredential

@@ -38,6 +38,7 @@ namespace com.cydalix.directaccessmanager
 
         public DirectAccessManagerService()
         {
+            settings = new LoginSettings();
             logger = new Logger(settings);
             logger.LogTrace("DirectAccessManagerService constructor started");
             CanHandleSessionChangeEvent = true;
@@ -51,7 +52,7 @@ namespace com.cydalix.directaccessmanager
 
             settings = new LoginSettings();
             logger = new Logger(settings);
-            directAccessModeEnabled = ((int)(settings.DirectAccess)) != 0;
+            directAccessModeEnabled = settings.DirectAccess;
             directAccessLoginInterval = directAccessModeEnabled ? settings.DirectAccessInterval : 0;
             logger.LogTrace("DirectAccessMode enabled: " + directAccessModeEnabled);
             logger.LogTrace("DirectAccess Login Interval: " + directAccessLoginInterval);
