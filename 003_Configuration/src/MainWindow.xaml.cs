@@ -63,12 +63,12 @@ namespace Configuration
             // as a user edit and Apply stays as it was.
             checkSettingsChanged = false;
 
-            txtRennenoIP.Text = settings.RennenoIP;
-            txtRennenoPort.Text = settings.RennenoPort;
-            txtRennenoContext.Text = settings.RennenoContext;
-            txtRennenoSecret.Password = settings.RennenoSecret;
-            cbRennenoSSL.IsChecked = settings.RennenoSSL;
-            cbRennenoAcceptSelfSignedCerts.IsChecked = settings.RennenoAllowSelfCert;
+            txtRennenoIP.Text = settings.SwivelIP;
+            txtRennenoPort.Text = settings.SwivelPort;
+            txtRennenoContext.Text = settings.SwivelContext;
+            txtRennenoSecret.Password = settings.SwivelSecret;
+            cbRennenoSSL.IsChecked = settings.SwivelSSL;
+            cbRennenoAcceptSelfSignedCerts.IsChecked = settings.SwivelAllowSelfCert;
 
             txtOneTouchTimeout.Text = settings.OneTouchTimeout;
 
@@ -533,14 +533,14 @@ namespace Configuration
 
         protected void Save()
         {
-            settings.RennenoIP = txtRennenoIP.Text;
-            settings.RennenoPort = txtRennenoPort.Text;
-            settings.RennenoContext = txtRennenoContext.Text;
-            settings.RennenoSecret = txtRennenoSecret.Password;
-            settings.RennenoSSL = (bool)cbRennenoSSL.IsChecked;
+            settings.SwivelIP = txtRennenoIP.Text;
+            settings.SwivelPort = txtRennenoPort.Text;
+            settings.SwivelContext = txtRennenoContext.Text;
+            settings.SwivelSecret = txtRennenoSecret.Password;
+            settings.SwivelSSL = (bool)cbRennenoSSL.IsChecked;
             // The enum is stored as its integer value and read back the same way in Load.
             settings.SecurityProtocol = (int)protocol;
-            settings.RennenoAllowSelfCert = (bool)cbRennenoAcceptSelfSignedCerts.IsChecked;
+            settings.SwivelAllowSelfCert = (bool)cbRennenoAcceptSelfSignedCerts.IsChecked;
 
             settings.OneTouchTimeout = txtOneTouchTimeout.Text;
 
@@ -707,7 +707,7 @@ namespace Configuration
         private void TrustedUsers_MenuItem_Click(object sender, RoutedEventArgs e)
         {
             // The same settings instance is shared with this dialog.
-            TrustedUsers trustedUsersDialog = new TrustedUsers(settings)
+            TrustedUsersEditor trustedUsersDialog = new TrustedUsersEditor(settings)
             {
                 Owner = this
             };
