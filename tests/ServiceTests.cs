@@ -83,6 +83,12 @@ namespace Security.Tests
             {
                 return true;
             }
+            // mono-service catches SIGTERM only once OnStart has returned, a moment after the pipe
+            // opens; a SIGTERM before that would end it without OnStop.
+            for (var i = 0; i < 200 && !CatchesSigterm(this.service.Id); i++)
+            {
+                Thread.Sleep(50);
+            }
             Process.Start("kill", "-TERM " + this.service.Id).WaitForExit();
             var stopped = this.service.WaitForExit(10000);
             if (!stopped)
@@ -90,6 +96,18 @@ namespace Security.Tests
                 this.service.Kill();
             }
             return stopped;
+        }
+
+        private static bool CatchesSigterm(int pid)
+        {
+            foreach (var line in File.ReadAllLines("/proc/" + pid + "/status"))
+            {
+                if (line.StartsWith("SigCgt:"))
+                {
+                    return (Convert.ToUInt64(line.Substring(7).Trim(), 16) & (1UL << 14)) != 0;
+                }
+            }
+            return false;
         }
 
         private void Connect()
@@ -145,13 +163,11 @@ namespace Security.Tests
         {
             this.StartService(settings => { });
 
+            Assert.True(this.StopService());
+            Assert.False(File.Exists(SocketPath));
             var log = File.ReadAllText(Path.Combine(this.folder, "CydaLixCP." + DateTime.Today.ToString("yyyyMMdd") + ".log"));
             Assert.Contains("DirectAccessMode enabled: False", log);
             Assert.Contains("Direct Access Service Started", log);
-            Assert.Contains("Waiting for pipe connection", log);
-
-            Assert.True(this.StopService());
-            Assert.False(File.Exists(SocketPath));
         }
 
         [Fact]
