@@ -17,11 +17,6 @@ namespace Security.Tests
             LoginSettings.DeleteSettings();
         }
 
-        private static RegistryKey OpenSettingsKey()
-        {
-            return Registry.LocalMachine.OpenSubKey(LoginSettings.WINLOGON_KEY);
-        }
-
         [Fact]
         public void StoresSettingsUnderTheComponentKeyAndGivesDefaultsWhenUnset()
         {
@@ -42,7 +37,7 @@ namespace Security.Tests
                 settings.TrustedUsers = new List<string> { "alice", "bob" };
             }
 
-            using (var key = OpenSettingsKey())
+            using (var key = Registry.LocalMachine.OpenSubKey(LoginSettings.WINLOGON_KEY))
             {
                 Assert.Equal("localhost", key.GetValue("SwivelIP"));
                 Assert.Equal("0", key.GetValue("SwivelAllowSelfCert"));

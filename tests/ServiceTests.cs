@@ -6,7 +6,6 @@ using System.IO.Pipes;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
-using System.Threading.Tasks;
 using EvlaBex;
 using Microsoft.Win32;
 using Xunit;
