@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading.Tasks;
 using EvlaBex;
 using Xunit;
 
@@ -43,6 +44,17 @@ namespace Security.Tests
             Assert.Equal(2, lines.Length);
             Assert.Matches(@"^\d{4}-\d{2}-\d{2} \d{2}:\d{2}:\d{2} ERROR LogError disk full$", lines[0]);
             Assert.EndsWith(" INFO LogInfo started", lines[1]);
+        }
+
+        [Fact]
+        public void LinesLoggedFromSeveralThreadsAtOnceAllReachTheFile()
+        {
+            this.settings.LoggingLevel = "4";
+            var logger = new Logger(this.settings);
+
+            Parallel.For(0, 400, i => logger.LogTrace("line " + i));
+
+            Assert.Equal(400, File.ReadAllLines(this.LogFile).Length);
         }
 
         [Fact]

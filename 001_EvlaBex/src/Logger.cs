@@ -12,6 +12,7 @@ namespace EvlaBex
         private const string DEFAULT_LOG_LOCATION = @"C:\Users\Public\Documents\AuthControlCredentialProvider";
         private const string LOG_FILE_NAME = @"\CydaLixCP.";
         private const string AD_HOC_LOG_FILE_NAME = @"\CydaLixCP.log";
+        private static readonly object LogFileLock = new object();
         
         private int currentDay;
         private string logFile;
@@ -39,7 +40,9 @@ namespace EvlaBex
             if (level <= logLevel) // don't log if we're not configured to at this level
             {
                 // The file is opened in append mode, which creates it if it is missing, and closed
-                // on every call, so nothing stays locked between messages.
+                // on every call, so nothing stays locked between messages. One thread at a time
+                // names and opens it: a second writer on an open file throws a sharing violation.
+                lock (LogFileLock)
                 using (StreamWriter writer = new StreamWriter(GetLogFileName(logLocation), true))
                 {
                     // level indexes LogLevels directly. Entry 0 is blank, so only levels 1 to 4
