@@ -6,7 +6,7 @@ using System.Collections.Generic;
 
 namespace System.Management
 {
-    public class ManagementObjectSearcher
+    public class ManagementObjectSearcher : IDisposable
     {
         public ManagementObjectSearcher(string queryString)
         {
@@ -16,9 +16,13 @@ namespace System.Management
         {
             return new ManagementObjectCollection();
         }
+
+        public void Dispose()
+        {
+        }
     }
 
-    public class ManagementObjectCollection : IEnumerable
+    public class ManagementObjectCollection : IEnumerable, IDisposable
     {
         private readonly ManagementBaseObject[] objects = { new ManagementBaseObject() };
 
@@ -27,6 +31,10 @@ namespace System.Management
         public IEnumerator GetEnumerator()
         {
             return this.objects.GetEnumerator();
+        }
+
+        public void Dispose()
+        {
         }
     }
 

@@ -27,6 +27,9 @@ namespace System.IO.Pipes
         public void WaitForConnection()
         {
             this.connection = new NetworkStream(this.listener.Accept(), true);
+            // One instance: like a connected pipe, it takes no other client until a new one is made
+            this.listener.Close();
+            File.Delete(this.path);
         }
 
         public override bool CanRead { get { return true; } }

@@ -131,8 +131,8 @@ namespace Security.Tests
         }
 
         /// <summary>
-        /// The service never closes its key, so Mono writes DAFlag to disk a few seconds after it
-        /// changes; the key is opened afresh until it shows the expected value or time runs out.
+        /// The service sets DAFlag a moment after the message; the key is opened afresh until it
+        /// shows the expected value or time runs out.
         /// </summary>
         private static string WaitForDAFlag(string expected)
         {
@@ -163,6 +163,7 @@ namespace Security.Tests
             this.StartService(settings => { });
 
             Assert.True(this.StopService());
+            Assert.Equal(0, this.service.ExitCode);
             Assert.False(File.Exists(SocketPath));
             var log = File.ReadAllText(Path.Combine(this.folder, "CydaLixCP." + DateTime.Today.ToString("yyyyMMdd") + ".log"));
             Assert.Contains("DirectAccessMode enabled: False", log);
@@ -256,6 +257,12 @@ namespace Security.Tests
             this.writer.WriteLine("ClientDisconnecting");
             Assert.Null(this.ReadLine());
 
+            this.Connect();
+            Assert.Equal("NoInternetConnection", this.Ask("CheckNetwork"));
+
+            // A client that leaves without a word, before its answer is sent
+            this.writer.WriteLine("CheckNetwork");
+            this.writer.BaseStream.Dispose();
             this.Connect();
             Assert.Equal("NoInternetConnection", this.Ask("CheckNetwork"));
         }

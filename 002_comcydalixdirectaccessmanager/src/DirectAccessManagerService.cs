@@ -22,6 +22,7 @@ namespace com.cydalix.directaccessmanager
         LoginSettings settings;
         NamedPipeServerStream pipeServer;
         readonly ConcurrentQueue<String> messageList = new ConcurrentQueue<string>();
+        readonly object writeLock = new object();
         Thread serverThread;
         StreamReader reader;
         StreamWriter writer;
@@ -70,7 +71,7 @@ namespace com.cydalix.directaccessmanager
             // Start Service
             logger.LogDebug("Starting Direct Access Service");
             ps = new PipeSecurity();
-            var id = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
+            var id = new SecurityIdentifier(WellKnownSidType.InteractiveSid, null);
             ps.SetAccessRule(new PipeAccessRule(id, PipeAccessRights.ReadWrite, AccessControlType.Allow));
             logger.LogTrace("Direct Access Service: pipe enabled");
 
@@ -85,40 +86,52 @@ namespace com.cydalix.directaccessmanager
 
         private void ServerThreadMethod()
         {
-            do
+            try
             {
-                // Prepare a new pipe and wait for connection to client from the Directasccess Manager application
-                pipeServer = new NamedPipeServerStream("AuthControlDirectAccessPipe", PipeDirection.InOut, 1, PipeTransmissionMode.Message, PipeOptions.Asynchronous, 0, 0, ps);
-                reader = new StreamReader(pipeServer);
-                writer = new StreamWriter(pipeServer);
-                logger.LogTrace("Waiting for pipe connection");
-                pipeServer.WaitForConnection();
-                logger.LogDebug("Pipe Connected");
-                clientConnected = true;
-
-                Task task = new Task(this.SendMessageListToDAM);
-                task.Start();
-
                 do
                 {
-                    Thread.Sleep(100);
-                    var input = reader.ReadLine();
-                    if (!string.IsNullOrEmpty(input))
+                    // Prepare a new pipe and wait for connection to client from the Directasccess Manager application
+                    pipeServer = new NamedPipeServerStream("AuthControlDirectAccessPipe", PipeDirection.InOut, 1, PipeTransmissionMode.Message, PipeOptions.Asynchronous, 0, 0, ps);
+                    reader = new StreamReader(pipeServer);
+                    writer = new StreamWriter(pipeServer);
+                    logger.LogTrace("Waiting for pipe connection");
+                    pipeServer.WaitForConnection();
+                    logger.LogDebug("Pipe Connected");
+                    clientConnected = true;
+
+                    Task task = new Task(this.SendMessageListToDAM);
+                    task.Start();
+
+                    do
                     {
-                        ProcessPipeMessage(input);
+                        Thread.Sleep(100);
+                        var input = reader.ReadLine();
+                        if (input == null)
+                        {
+                            // The client has gone without saying so
+                            clientConnected = false;
+                        }
+                        else if (!string.IsNullOrEmpty(input))
+                        {
+                            ProcessPipeMessage(input);
+                        }
                     }
-                }
-                while (clientConnected && serviceRunning);
-                logger.LogTrace("Connection Closed");
-                pipeServer.Dispose();
-            } while (serviceRunning);
+                    while (clientConnected && serviceRunning);
+                    logger.LogTrace("Connection Closed");
+                    pipeServer.Dispose();
+                } while (serviceRunning);
+            }
+            catch (Exception) when (!serviceRunning)
+            {
+                // OnStop has disposed the pipe that this thread waited on or read from
+            }
         }
 
         // Proper shutdown
         protected override void OnStop()
         {
-            pipeServer.Dispose();
             serviceRunning = false;
+            pipeServer?.Dispose();
         }
 
         private void SendMessageToDAM(String message)
@@ -126,9 +139,19 @@ namespace com.cydalix.directaccessmanager
             logger.LogTrace("SendMessageToDAM message = " + message);
             if (clientConnected == true)
             {
-                // message sent to client
-                writer.WriteLine(message);
-                writer.Flush();
+                // message sent to client, one writer at a time; a client that has gone is only logged
+                try
+                {
+                    lock (writeLock)
+                    {
+                        writer.WriteLine(message);
+                        writer.Flush();
+                    }
+                }
+                catch (Exception e) when (e is IOException || e is ObjectDisposedException)
+                {
+                    logger.LogDebug("Exception sending message: " + e.Message);
+                }
             }
             else
             {
@@ -164,8 +187,11 @@ namespace com.cydalix.directaccessmanager
                 string message = GetNextMessage();
                 if (!string.IsNullOrEmpty(message))
                 {
-                    writer.WriteLine(message);
-                    writer.Flush();
+                    lock (writeLock)
+                    {
+                        writer.WriteLine(message);
+                        writer.Flush();
+                    }
                 }
             }
             logger.LogTrace("SendMessageListToDAM end");
@@ -221,23 +247,25 @@ namespace com.cydalix.directaccessmanager
             logger.LogTrace("SetDAFlag");
             try
             {
-                Microsoft.Win32.RegistryKey myKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\CydaLix\Swivel Credential Provider", true);
-                if (myKey != null)
+                using (Microsoft.Win32.RegistryKey myKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\CydaLix\Swivel Credential Provider", true))
                 {
-                    if (value)
+                    if (myKey != null)
                     {
-                        logger.LogTrace("DAFlag set to true");
-                        myKey.SetValue("DAFlag", "1", Microsoft.Win32.RegistryValueKind.String);
+                        if (value)
+                        {
+                            logger.LogTrace("DAFlag set to true");
+                            myKey.SetValue("DAFlag", "1", Microsoft.Win32.RegistryValueKind.String);
+                        }
+                        else
+                        {
+                            logger.LogTrace("DAFlag set to false");
+                            myKey.SetValue("DAFlag", "0", Microsoft.Win32.RegistryValueKind.String);
+                        }
                     }
                     else
                     {
-                        logger.LogTrace("DAFlag set to false");
-                        myKey.SetValue("DAFlag", "0", Microsoft.Win32.RegistryValueKind.String);
+                        logger.LogTrace("myKey null");
                     }
-                }
-                else
-                {
-                    logger.LogTrace("myKey null");
                 }
                 
             }
@@ -348,58 +376,64 @@ namespace com.cydalix.directaccessmanager
         private bool CheckNLS()
         {
             logger.LogTrace("CheckNLS");
-            Ping pingSender = new Ping();
-            PingReply reply;
-            try
+            using (Ping pingSender = new Ping())
             {
-                reply = pingSender.Send(settings.DirectAccessNetworkLocationServer, 5000);
-                return reply != null && reply.Status == IPStatus.Success;
-            }
-            catch (PingException)
-            {
-                return false;
+                PingReply reply;
+                try
+                {
+                    reply = pingSender.Send(settings.DirectAccessNetworkLocationServer, 5000);
+                    return reply != null && reply.Status == IPStatus.Success;
+                }
+                catch (PingException)
+                {
+                    return false;
+                }
             }
         }
 
         private bool PingAddress(string address)
         {
             logger.LogDebug("Pinging Address");
-            Ping pingSender = new Ping();
-            PingReply reply;
-            try
+            using (Ping pingSender = new Ping())
             {
-                reply = pingSender.Send(address, 2000);
-                return reply != null && reply.Status == IPStatus.Success;
-            }
-            catch (PingException)
-            {
-                return false;
+                PingReply reply;
+                try
+                {
+                    reply = pingSender.Send(address, 2000);
+                    return reply != null && reply.Status == IPStatus.Success;
+                }
+                catch (PingException)
+                {
+                    return false;
+                }
             }
         }
 
         private List<string> GetLoggedInUsers()
         {
             logger.LogTrace("Checking logged in users");
-            var objectSearcher = new System.Management.ManagementObjectSearcher("SELECT UserName FROM Win32_ComputerSystem");
-            var wmiCollection = objectSearcher.Get();
-            var loggedInUsers = new List<string>(wmiCollection.Count);
-            foreach (System.Management.ManagementBaseObject mo in wmiCollection)
+            using (var objectSearcher = new System.Management.ManagementObjectSearcher("SELECT UserName FROM Win32_ComputerSystem"))
+            using (var wmiCollection = objectSearcher.Get())
             {
-                string username = FixUsername(mo["UserName"] as string);
-                if (username != null)
+                var loggedInUsers = new List<string>(wmiCollection.Count);
+                foreach (System.Management.ManagementBaseObject mo in wmiCollection)
                 {
-                    logger.LogTrace(string.Format("User \"{0}\" is logged in", username));
-                    if (IsTrusted(username))
+                    string username = FixUsername(mo["UserName"] as string);
+                    if (username != null)
                     {
-                        logger.LogTrace("User is trusted - ignoring");
-                    }
-                    else
-                    {
-                        loggedInUsers.Add(username);
+                        logger.LogTrace(string.Format("User \"{0}\" is logged in", username));
+                        if (IsTrusted(username))
+                        {
+                            logger.LogTrace("User is trusted - ignoring");
+                        }
+                        else
+                        {
+                            loggedInUsers.Add(username);
+                        }
                     }
                 }
+                return loggedInUsers;
             }
-            return loggedInUsers;
         }
 
         private string FixUsername(string username)
