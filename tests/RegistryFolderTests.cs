@@ -74,6 +74,7 @@ namespace Security.Tests
                 Assert.Equal(17, folder.GetInt("NumberText", 0));
                 Assert.Equal(5, folder.GetInt("Text", 5));
                 Assert.Equal(5, folder.GetInt("Missing", 5));
+                Assert.Equal("none", folder.GetString("Number", "none"));
 
                 Assert.Equal("", folder.DefaultString);
                 folder.SetDefault("main");

@@ -90,7 +90,8 @@ namespace EvlaBex
 
         public string GetString(string name, string defVal = "")
         {
-            return (string)key.GetValue(name, defVal);
+            // A value that is not text, such as a number or binary, reads as the default.
+            return key.GetValue(name, defVal) as string ?? defVal;
         }
 
         public void SetString(string name, string value)
@@ -100,8 +101,8 @@ namespace EvlaBex
 
         public bool GetBool(string name, bool defVal)
         {
-            // Only the exact text "1" reads as true, so "true", "01" or a stored number all read
-            // as false.
+            // Only the exact text "1" reads as true, so "true" or "01" read as false, and a value
+            // that is not text reads as defVal.
             return 0 == string.CompareOrdinal(GetString(name, defVal ? "1" : "0"), "1");
         }
 
