@@ -120,6 +120,8 @@ namespace Configuration
             // fallback is stored. If both are stored true, Allow offline is checked last and wins
             // inside the group.
             cbFailAuthentication.IsChecked = !settings.AllowDefaultAuthentication && !settings.AllowOfflineAuthentication;
+            // Run again now that the offline options hold their stored values.
+            AuthenticationMethodChanged(cbAuthenticationMethod.Text);
 
             // An unknown stored value leaves the Direct Access combo box unchanged.
             switch (settings.DirectAccessCredential)
@@ -240,17 +242,6 @@ namespace Configuration
                 request = (HttpWebRequest)WebRequest.Create(url.ToString());
                 request.Method = "POST";
 
-                using (StreamWriter outStream = new StreamWriter(request.GetRequestStream()))
-                {
-                    // The username is fixed. The request only checks that the agent exists and
-                    // that the secret is accepted.
-                    outStream.Write("<?xml version=\"1.0\" encoding=\"UTF-8\"?><SASRequest><Action>exists</Action><Username>dummy</Username><Secret>");
-                    // Escape replaces XML special characters such as < and &, so the secret cannot
-                    // break the request document.
-                    outStream.Write(System.Security.SecurityElement.Escape(txtRennenoSecret.Password));
-                    outStream.Write("</Secret></SASRequest>");
-                }
-
                 // The validation callback is a process-wide static and is replaced on every test,
                 // so it always matches the checkbox at the time of the test.
                 if (cbRennenoAcceptSelfSignedCerts.IsChecked.Value)
@@ -290,6 +281,19 @@ namespace Configuration
                 // ServicePointManager settings are process-wide and apply to every later request
                 // made by this tool, not just this one.
                 ServicePointManager.SecurityProtocol = sptFlags;
+
+                // Opening the request stream connects, handshake included, so it comes after the
+                // certificate and protocol settings above.
+                using (StreamWriter outStream = new StreamWriter(request.GetRequestStream()))
+                {
+                    // The username is fixed. The request only checks that the agent exists and
+                    // that the secret is accepted.
+                    outStream.Write("<?xml version=\"1.0\" encoding=\"UTF-8\"?><SASRequest><Action>exists</Action><Username>dummy</Username><Secret>");
+                    // Escape replaces XML special characters such as < and &, so the secret cannot
+                    // break the request document.
+                    outStream.Write(System.Security.SecurityElement.Escape(txtRennenoSecret.Password));
+                    outStream.Write("</Secret></SASRequest>");
+                }
 
                 httpResponse = (HttpWebResponse)request.GetResponse();
                 if (httpResponse.StatusCode == HttpStatusCode.OK)
@@ -365,10 +369,15 @@ namespace Configuration
                     case WebExceptionStatus.TrustFailure:
                         response = "The server certificate is not valid, and you have not checked the option to accept self-signed certificates";
                         break;
-                    // ProtocolError means the server answered with an error status, and that case
-                    // is reported as an unknown context.
+                    // ProtocolError means the server answered with an error status; only Not Found
+                    // is reported as an unknown context. The response is closed to free its connection.
                     case WebExceptionStatus.ProtocolError:
-                        response = "The context \"" + txtRennenoContext.Text + "\" cannot be found";
+                        using (HttpWebResponse errorResponse = (HttpWebResponse)e.Response)
+                        {
+                            response = errorResponse.StatusCode == HttpStatusCode.NotFound
+                                ? "The context \"" + txtRennenoContext.Text + "\" cannot be found"
+                                : "The request returned an error status: \"" + errorResponse.StatusCode + ": " + errorResponse.StatusDescription + "\"";
+                        }
                         break;
                     default:
                         response = "An error occurred connecting to the Renneno server";
@@ -652,8 +661,7 @@ namespace Configuration
                     // If the file fails to load, the exception skips Load and the controls keep
                     // their current values.
                     settings.LoadFromFile(openFileDialog.FileName);
-                    // Import only refreshes the controls. Nothing is saved until OK, Apply or the
-                    // close prompt.
+                    // LoadFromFile has already written the imported settings; Load shows them.
                     Load();
 
                 }

@@ -164,7 +164,7 @@ namespace Configuration
         {
             // Saving replaces the selected entry with the lower-cased text box contents, so names
             // are stored in lower case.
-            if (!this.users.Contains(this.lbUsers.SelectedItem.ToString()))
+            if (this.lbUsers.SelectedItem == null || !this.users.Contains(this.lbUsers.SelectedItem.ToString()))
             {
                 return;
             }
@@ -191,7 +191,7 @@ namespace Configuration
         /// <param name="e">The <see cref="RoutedEventArgs"/> instance containing the event data.</param>
         private void btnDelete_Click(object sender, RoutedEventArgs e)
         {
-            if (this.lbUsers.Items.Count == 0)
+            if (this.lbUsers.SelectedItem == null)
             {
                 return;
             }
@@ -224,8 +224,8 @@ namespace Configuration
         /// <param name="e">The <see cref="SelectionChangedEventArgs"/> instance containing the event data.</param>
         private void lbUsers_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            // With an empty list there is nothing selected, so the text box is cleared.
-            if (this.lbUsers.Items.Count == 0)
+            // With nothing selected, as with an empty list, the text box is cleared.
+            if (this.lbUsers.SelectedItem == null)
             {
                 this.txtUserName.Text = String.Empty;
                 return;
