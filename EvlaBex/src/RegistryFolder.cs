@@ -38,9 +38,7 @@ namespace EvlaBex
             try
             {
                 key = baseKey.OpenSubKey(name, writeable);
-                // Non-short-circuit '&' evaluates both sides, which is harmless here because both
-                // operands are plain values with no side effects.
-                if ((key == null) & create)
+                if (key == null && create)
                 {   // autocreate the key
                     // CreateSubKey always opens the key writable, even when the caller asked for a
                     // read-only folder.
