@@ -141,75 +141,75 @@ namespace EvlaBex
 
         public string SwivelIP
         {
-            get { return GetString("SwivelIP"); }
-            set { SetString("SwivelIP", value); }
+            get { return GetString(SWIVELIP); }
+            set { SetString(SWIVELIP, value); }
         }
 
         public string SwivelPort
         {
-            get { return GetString("SwivelPort", "8080"); }
-            set { SetString("SwivelPort", value); }
+            get { return GetString(SWIVELPORT, "8080"); }
+            set { SetString(SWIVELPORT, value); }
         }
 
         public string SwivelContext
         {
-            get { return GetString("SwivelContext", "pinsafe"); }
-            set { SetString("SwivelContext", value); }
+            get { return GetString(SWIVELCONTEXT, "pinsafe"); }
+            set { SetString(SWIVELCONTEXT, value); }
         }
 
         public string SwivelSecret
         {
-            get { return GetString("SwivelSecret"); }
-            set { SetString("SwivelSecret", value); }
+            get { return GetString(SWIVELSECRET); }
+            set { SetString(SWIVELSECRET, value); }
         }
 
         public bool SwivelSSL
         {
-            get { return GetBool("SwivelSSL", false); }
-            set { SetBool("SwivelSSL", value); }
+            get { return GetBool(SWIVELSSL, false); }
+            set { SetBool(SWIVELSSL, value); }
         }
 
 
         public bool AllowDefaultAuthentication
         {
-            get { return GetBool("AllowDefaultAuthentication", false);}
-            set { SetBool("AllowDefaultAuthentication", value); }
+            get { return GetBool(ALLOW_DEFAULT_AUTHENTICATION, false);}
+            set { SetBool(ALLOW_DEFAULT_AUTHENTICATION, value); }
         }
 
         public bool AllowOfflineAuthentication
         {
-            get { return GetBool("AllowOfflineAuthentication", false); }
-            set { SetBool("AllowOfflineAuthentication", value); }
+            get { return GetBool(ALLOW_OFFLINE_AUTHENTICATION, false); }
+            set { SetBool(ALLOW_OFFLINE_AUTHENTICATION, value); }
         }
 
         public bool SwivelAllowSelfCert
         {
-            get { return GetBool("SwivelAllowSelfCert", true); }
-            set { SetBool("SwivelAllowSelfCert", value); }
+            get { return GetBool(SWIVEL_ALLOW_SELF_CERT, true); }
+            set { SetBool(SWIVEL_ALLOW_SELF_CERT, value); }
         }
 
         public bool TestMode
         {
-            get { return GetBool("TestMode", false); }
-            set { SetBool("TestMode", value); }
+            get { return GetBool(TEST_MODE, false); }
+            set { SetBool(TEST_MODE, value); }
         }
 
         public bool IgnoreDomainPrefix
         {
-            get { return GetBool("IgnoreDomainPrefix", true); }
-            set { SetBool("IgnoreDomainPrefix", value); }
+            get { return GetBool(IGNORE_DOMAIN_PREFIX, true); }
+            set { SetBool(IGNORE_DOMAIN_PREFIX, value); }
         }
 
         public bool IgnoreDomainSuffix
         {
-            get { return GetBool("IgnoreDomainSuffix", true); }
-            set { SetBool("IgnoreDomainSuffix", value); }
+            get { return GetBool(IGNORE_DOMAIN_SUFFIX, true); }
+            set { SetBool(IGNORE_DOMAIN_SUFFIX, value); }
         }
 
         public bool AllowUnknownUsersOnline
         {
-            get { return GetBool("AllowUnknownUsersOnline", false); }
-            set { SetBool("AllowUnknownUsersOnline", value); }
+            get { return GetBool(ALLOW_UNKNOWN_USERS_ONLINE, false); }
+            set { SetBool(ALLOW_UNKNOWN_USERS_ONLINE, value); }
         }
 
         public bool AllowUnknownUsersOffline
@@ -322,7 +322,7 @@ namespace EvlaBex
                     new List<string>(users.Split(new String[] { "+?," }, StringSplitOptions.None));
             }
             // Joining then splitting round-trips the list only while no name contains "+?,".
-            set { SetString(TRUSTED_USERS, string.Join("+?,", value).ToString()); }
+            set { SetString(TRUSTED_USERS, string.Join("+?,", value)); }
         }
 
         public string LoggingLevel
@@ -339,10 +339,10 @@ namespace EvlaBex
 
         private string getTrustedUsersAsString()
         {
-            return string.Join("+?,", TrustedUsers).ToString();
+            return string.Join("+?,", TrustedUsers);
         }
 
-        private void setTrustedUsersWithtring(string value)
+        private void setTrustedUsersWithString(string value)
         {
             // Unlike the getter, an empty string here produces a list with one empty entry, which
             // is stored back as "".
@@ -386,8 +386,8 @@ namespace EvlaBex
                 // parses.
                 xml.WriteElementString(XML_CONFIG_CODE_PAGE, CodePage.ToString(CultureInfo.InvariantCulture));
                 xml.WriteElementString(XML_CONFIG_SECURITY_PROTOCOL, SecurityProtocol.ToString(CultureInfo.InvariantCulture));
-                xml.WriteElementString(XML_CONFIG_TURING_WIDTH_SCALE, TURingWidthScalePercent.ToString(CultureInfo.InvariantCulture));
-                xml.WriteElementString(XML_CONFIG_TURING_HEIGHT_SCALE, TURingHeightScalePercent.ToString(CultureInfo.InvariantCulture));
+                xml.WriteElementString(XML_CONFIG_TURING_WIDTH_SCALE, TURingWidthScalePercent);
+                xml.WriteElementString(XML_CONFIG_TURING_HEIGHT_SCALE, TURingHeightScalePercent);
 
                 xml.WriteElementString(XML_CONFIG_SELECTED_CREDENTIAL, SelectedCredential);
 
@@ -474,7 +474,7 @@ namespace EvlaBex
 
                 // The list setter writes to the registry, so an absent element stores "" and reads
                 // back as an empty list.
-                setTrustedUsersWithtring(GetElementValue(root, ns, XML_CONFIG_TRUSTED_USERS, ""));
+                setTrustedUsersWithString(GetElementValue(root, ns, XML_CONFIG_TRUSTED_USERS, ""));
                 LoggingLevel = GetElementValue(root, ns, XML_CONFIG_LOGGING_LEVEL, "0");
                 LoggingLocation = GetElementValue(root, ns, XML_CONFIG_LOGGING_LOCATION, @"C:\Users\Public\Documents\SwivelCP.log");
             }
