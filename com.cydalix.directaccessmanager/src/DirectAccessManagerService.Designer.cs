@@ -1,7 +1,4 @@
 using System.ServiceProcess;
-using System.Security.Principal;
-using System.IO.Pipes;
-using System.Net.NetworkInformation;
 
 namespace com.cydalix.directaccessmanager
 {

@@ -4,7 +4,6 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Pipes;
-using System.Linq;
 using System.Net;
 using System.Net.NetworkInformation;
 using System.Security.AccessControl;
@@ -26,7 +25,7 @@ namespace com.cydalix.directaccessmanager
         Thread serverThread;
         StreamReader reader;
         StreamWriter writer;
-        PipeSecurity ps;
+        PipeSecurity pipeSecurity;
         bool clientConnected;
         Logger logger;
         bool serviceRunning;
@@ -70,9 +69,9 @@ namespace com.cydalix.directaccessmanager
             Configure();
             // Start Service
             logger.LogDebug("Starting Direct Access Service");
-            ps = new PipeSecurity();
+            pipeSecurity = new PipeSecurity();
             var id = new SecurityIdentifier(WellKnownSidType.InteractiveSid, null);
-            ps.SetAccessRule(new PipeAccessRule(id, PipeAccessRights.ReadWrite, AccessControlType.Allow));
+            pipeSecurity.SetAccessRule(new PipeAccessRule(id, PipeAccessRights.ReadWrite, AccessControlType.Allow));
             logger.LogTrace("Direct Access Service: pipe enabled");
 
             // Create a new thread to accept client connections and read their messages
@@ -90,8 +89,8 @@ namespace com.cydalix.directaccessmanager
             {
                 do
                 {
-                    // Prepare a new pipe and wait for connection to client from the Directasccess Manager application
-                    pipeServer = new NamedPipeServerStream("AuthControlDirectAccessPipe", PipeDirection.InOut, 1, PipeTransmissionMode.Message, PipeOptions.Asynchronous, 0, 0, ps);
+                    // Prepare a new pipe and wait for connection to client from the Direct Access Manager application
+                    pipeServer = new NamedPipeServerStream("AuthControlDirectAccessPipe", PipeDirection.InOut, 1, PipeTransmissionMode.Message, PipeOptions.Asynchronous, 0, 0, pipeSecurity);
                     reader = new StreamReader(pipeServer);
                     writer = new StreamWriter(pipeServer);
                     logger.LogTrace("Waiting for pipe connection");
@@ -137,7 +136,7 @@ namespace com.cydalix.directaccessmanager
         private void SendMessageToDAM(String message)
         {
             logger.LogTrace("SendMessageToDAM message = " + message);
-            if (clientConnected == true)
+            if (clientConnected)
             {
                 // message sent to client, one writer at a time; a client that has gone is only logged
                 try
@@ -516,8 +515,7 @@ namespace com.cydalix.directaccessmanager
             path.Append("\\DirectAccess");
             Directory.CreateDirectory(path.ToString());
 
-            string folder = path.ToString();
-            logger.LogDebug("Created cache folder: " + folder);
+            logger.LogDebug("Created cache folder: " + path);
             return path;
         }
 
@@ -547,10 +545,7 @@ namespace com.cydalix.directaccessmanager
             using (Stream stream = new FileStream(filename, FileMode.Open))
             using (BinaryReader reader = new BinaryReader(stream))
             {
-                long totalSeconds = reader.ReadInt64();
-                DateTime dt = new DateTime(1970, 1, 1);
-                dt = dt.AddSeconds(totalSeconds);
-                return dt;
+                return new DateTime(1970, 1, 1).AddSeconds(reader.ReadInt64());
             }
         }
 
