@@ -97,7 +97,7 @@ namespace Configuration
             }
 
             // The protocol field is set straight from the stored value here, because
-            // tLSVersionChanged_Checked does nothing while checkSettingsChanged is false. The
+            // tlsVersionChanged_Checked does nothing while checkSettingsChanged is false. The
             // checkbox updates below therefore never rebuild it during a load.
             protocol = (SecureProtocol)settings.SecurityProtocol;
             cbSSL3.IsChecked = (protocol & SecureProtocol.SSL3) != 0;
@@ -246,7 +246,7 @@ namespace Configuration
                 // so it always matches the checkbox at the time of the test.
                 if (cbRennenoAcceptSelfSignedCerts.IsChecked.Value)
                 {
-                    ServicePointManager.ServerCertificateValidationCallback = DummyCertificateValidator;
+                    ServicePointManager.ServerCertificateValidationCallback = SelfSignedCertificateValidator;
                 }
                 else
                 {
@@ -401,7 +401,7 @@ namespace Configuration
         /// Accepts a chain only when every chain status is NoError or UntrustedRoot. A missing
         /// certificate or chain, or any other chain status, rejects it.
         /// </summary>
-        private bool DummyCertificateValidator(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors)
+        private bool SelfSignedCertificateValidator(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors)
         {
             // Validator which allows self-signed certificates but rejects any other chain problem
             if (sslPolicyErrors == SslPolicyErrors.None)
@@ -499,19 +499,19 @@ namespace Configuration
             if ((bool)cbRennenoSSL.IsChecked)
             {
                 cbRennenoAcceptSelfSignedCerts.IsEnabled = true;
-                gbSecurityProrocal.IsEnabled = true;
+                gbSecurityProtocol.IsEnabled = true;
             }
             else
             {
                 cbRennenoAcceptSelfSignedCerts.IsChecked = false;
                 cbRennenoAcceptSelfSignedCerts.IsEnabled = false;
-                gbSecurityProrocal.IsEnabled = false;
+                gbSecurityProtocol.IsEnabled = false;
             }
             SettingsChanged(sender, e);
         }
 
         [System.Diagnostics.CodeAnalysis.SuppressMessage("Microsoft.Design", "CA1062:Validate arguments of public methods", MessageId = "0#")]
-        private void tLSVersionChanged_Checked(object sender, RoutedEventArgs e)
+        private void tlsVersionChanged_Checked(object sender, RoutedEventArgs e)
         {
             if (checkSettingsChanged)
             {

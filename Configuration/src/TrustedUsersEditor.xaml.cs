@@ -36,12 +36,12 @@ namespace Configuration
         /// Initializes a new instance of the <see cref="TrustedUsersEditor"/> class.
         /// </summary>
         /// <param name="settingsIn">The settings.</param>
-        public TrustedUsersEditor(LoginSettings settingsIn) : base()
+        public TrustedUsersEditor(LoginSettings settingsIn)
         {
             this.InitializeComponent();
             this.settings = settingsIn;
             this.Load();
-            this.EnabledOrDisableButtons();
+            this.EnableOrDisableButtons();
         }
 
         /// <summary>
@@ -198,19 +198,19 @@ namespace Configuration
 
             // Remembers the entry just above the one removed so the selection moves up one;
             // removing the first entry falls back to index 0.
-            int ListIndex = this.users.IndexOf(this.lbUsers.SelectedItem.ToString()) - 1;
+            int listIndex = this.users.IndexOf(this.lbUsers.SelectedItem.ToString()) - 1;
             // Remove deletes only the first matching string, which is the selected one since names
             // are unique.
             this.users.Remove(this.lbUsers.SelectedItem.ToString());
 
             if (this.lbUsers.Items.Count != 0)
             {
-                if (ListIndex < 0)
+                if (listIndex < 0)
                 {
-                    ListIndex = 0;
+                    listIndex = 0;
                 }
 
-                this.lbUsers.SelectedItem = this.lbUsers.Items[ListIndex];
+                this.lbUsers.SelectedItem = this.lbUsers.Items[listIndex];
             }
 
             this.lbUsers.Items.Refresh();
@@ -251,7 +251,7 @@ namespace Configuration
             this.btnApply.IsEnabled = true;
             // Adding to an empty list or deleting the last user switches the edit controls on or
             // off.
-            this.EnabledOrDisableButtons();
+            this.EnableOrDisableButtons();
         }
 
         /// <summary>
@@ -309,7 +309,7 @@ namespace Configuration
         /// <summary>
         /// Enables or disables the editing controls depending on whether there are users.
         /// </summary>
-        private void EnabledOrDisableButtons()
+        private void EnableOrDisableButtons()
         {
             // With no users there is nothing to rename or delete, so Save, Delete and the text box
             // are off; only Add stays on.
