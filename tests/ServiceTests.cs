@@ -170,32 +170,43 @@ namespace Security.Tests
             Assert.Contains("Direct Access Service Started", log);
         }
 
-        [Fact]
-        public void SetDAFlagStoresTheFlagInTheSettings()
+        /// <summary>
+        /// Starts the service with an internet URL that answers one request, on a LAN whose
+        /// network location server is this machine.
+        /// </summary>
+        private HttpListener StartServiceOnTheLan()
         {
-            this.StartService(settings => { });
+            var url = ClosedUrl();
+            var internet = new HttpListener();
+            internet.Prefixes.Add(url);
+            internet.Start();
+            internet.BeginGetContext(result => internet.EndGetContext(result).Response.Close(), null);
+            this.StartService(settings =>
+            {
+                settings.DirectAccessInternetUrl = url;
+                settings.DirectAccessNetworkLocationServer = "localhost";
+            });
+            return internet;
+        }
 
-            this.writer.WriteLine("setDAFlag=true");
-            Assert.Equal("1", WaitForDAFlag("1"));
-            this.writer.WriteLine("setDAFlag=false");
-            Assert.Equal("0", WaitForDAFlag("0"));
+        [Fact]
+        public void SetDAFlagStoresTheFlagAndLeavesTheSettingsReadable()
+        {
+            using (this.StartServiceOnTheLan())
+            {
+                this.writer.WriteLine("setDAFlag=true");
+                Assert.Equal("1", WaitForDAFlag("1"));
+                Assert.Equal("OnLAN", this.Ask("CheckNetwork"));
+                this.writer.WriteLine("setDAFlag=false");
+                Assert.Equal("0", WaitForDAFlag("0"));
+            }
         }
 
         [Fact]
         public void CheckNetworkFindsTheLanWhileTheInternetUrlAnswers()
         {
-            var url = ClosedUrl();
-            using (var internet = new HttpListener())
+            using (this.StartServiceOnTheLan())
             {
-                internet.Prefixes.Add(url);
-                internet.Start();
-                internet.BeginGetContext(result => internet.EndGetContext(result).Response.Close(), null);
-                this.StartService(settings =>
-                {
-                    settings.DirectAccessInternetUrl = url;
-                    settings.DirectAccessNetworkLocationServer = "localhost";
-                });
-
                 Assert.Equal("OnLAN", this.Ask("CheckNetwork"));
             }
 

@@ -246,25 +246,24 @@ namespace com.cydalix.directaccessmanager
             logger.LogTrace("SetDAFlag");
             try
             {
-                using (Microsoft.Win32.RegistryKey myKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\CydaLix\Swivel Credential Provider", true))
+                // Left open: under Mono, disposing it would empty the settings' own handle on this key
+                Microsoft.Win32.RegistryKey myKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\CydaLix\Swivel Credential Provider", true);
+                if (myKey != null)
                 {
-                    if (myKey != null)
+                    if (value)
                     {
-                        if (value)
-                        {
-                            logger.LogTrace("DAFlag set to true");
-                            myKey.SetValue("DAFlag", "1", Microsoft.Win32.RegistryValueKind.String);
-                        }
-                        else
-                        {
-                            logger.LogTrace("DAFlag set to false");
-                            myKey.SetValue("DAFlag", "0", Microsoft.Win32.RegistryValueKind.String);
-                        }
+                        logger.LogTrace("DAFlag set to true");
+                        myKey.SetValue("DAFlag", "1", Microsoft.Win32.RegistryValueKind.String);
                     }
                     else
                     {
-                        logger.LogTrace("myKey null");
+                        logger.LogTrace("DAFlag set to false");
+                        myKey.SetValue("DAFlag", "0", Microsoft.Win32.RegistryValueKind.String);
                     }
+                }
+                else
+                {
+                    logger.LogTrace("myKey null");
                 }
                 
             }
